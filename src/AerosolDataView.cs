@@ -10,7 +10,6 @@ using System.Threading;
 
 using AVORS.DataVisualBuilder;
 using Microsoft.Research.DynamicDataDisplay;
-using Microsoft.Research.DynamicDataDisplay.Markers;
 using Microsoft.Research.DynamicDataDisplay.Charts;
 using Microsoft.Research.DynamicDataDisplay.Charts.Axes;
 using Microsoft.Research.DynamicDataDisplay.DataSources;

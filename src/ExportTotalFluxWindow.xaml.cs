@@ -2,7 +2,6 @@ using FluxDataLoader;
 using LidarWare.Tools;
 using Microsoft.Research.DynamicDataDisplay;
 using Microsoft.Research.DynamicDataDisplay.DataSources;
-using Microsoft.Research.DynamicDataDisplay.PointMarkers;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -15,12 +15,10 @@ namespace FluxUI.Common {
     using LidarWare.Controls.WPF;
     using AVORS.DataVisualBuilder;
     using Flux.DAU.Data;
-    using AVORS.DataVisualBuilder.HeatmapDataVisual_3DConverter;
     using Microsoft.Research.DynamicDataDisplay;
     using Microsoft.Research.DynamicDataDisplay.DataSources;
     using Microsoft.Research.DynamicDataDisplay.Charts.Axes;
     using Microsoft.Research.DynamicDataDisplay.Charts;
-    using LidarWare.Tools.Plot;
     using Microsoft.Research.DynamicDataDisplay.Charts.Markers;
     using System.Windows.Documents;
 
