@@ -60,6 +60,54 @@ namespace FluxUI.Common
             FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(AerosolDataView), new FrameworkPropertyMetadata(typeof(AerosolDataView)));
         }
 
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+
+            _statuInfo = Template.FindName("PART_StatuInfo", this) as TextBlock;
+            _topCurvePlotHorizontalAxis = Template.FindName("PART_TopCurvePlotHorizontalAxis", this) as TextBlock;
+            _topCurvePlotHorizontalAxisUnit = Template.FindName("PART_TopCurvePlotHorizontalAxisUnit", this) as TextBlock;
+            _bottomCurvePlotHorizontalAxis = Template.FindName("PART_BottomCurvePlotHorizontalAxis", this) as TextBlock;
+            _bottomCurvePlotHorizontalAxisUnit = Template.FindName("PART_BottomCurvePlotHorizontalAxisUnit", this) as TextBlock;
+            _topDTS = Template.FindName("PART_TopDTS", this) as DataTypeVisualSelector;
+            _bottomDTS = Template.FindName("PART_BottomDTS", this) as DataTypeVisualSelector;
+            _topPlotter = Template.FindName("PART_TopPlotter", this) as Plotter2DEx;
+            _bottomPlotter = Template.FindName("PART_BottomPlotter", this) as Plotter2DEx;
+            _topProfile = Template.FindName("PART_TopProfile", this) as Plotter2DEx;
+            _bottomProfile = Template.FindName("PART_BottomProfile", this) as Plotter2DEx;
+            _topPalette = Template.FindName("PART_TopPalette", this) as PalettePanel;
+            _bottomPalette = Template.FindName("PART_BottomPalette", this) as PalettePanel;
+            _topProfileLine = Template.FindName("PART_TopProfileLine", this) as LineGraphEx;
+            _bottomProfileLine = Template.FindName("PART_BottomProfileLine", this) as LineGraphEx;
+            _btnSetParam = Template.FindName("PART_BtnSetParam", this) as Button;
+            _btnSetParam.Click += new RoutedEventHandler(_btnSetParam_Click);
+
+            // Every plot has height on its vertical axis.
+            _topPlotter.HeightLabelProvider = GetTickLableString;
+            _bottomPlotter.HeightLabelProvider = GetTickLableString;
+            _topProfile.HeightLabelProvider = GetTickLableString;
+            _bottomProfile.HeightLabelProvider = GetTickLableString;
+
+            _dvbTop = BuildDataVisual(_topPlotter, _topPalette, OnTopPlotterVerticalCursorChangedDelegate, null, OnTopPlotterHeatmapSelected, OnTopPlotterHeatmapRemoving);
+            _dvbBottom = BuildDataVisual(_bottomPlotter, _bottomPalette, OnBottomPlotterVerticalCursorChangedDelegate, null, OnBottomPlotterHeatmapSelected, OnBottomPlotterHeatmapRemoving);
+
+            // The first selection is made before the handlers are attached, so it does not fire
+            // them; the selected algorithms and palettes are set from it here.
+            _topDTS.VisualDataTypes = GetPMTVisualDataTypes();
+            _topDTS.SelectedDataType = (int)FluxAlgrithm.SR532;
+            _bottomDTS.VisualDataTypes = GetPMTVisualDataTypes();
+            _bottomDTS.SelectedDataType = (int)FluxAlgrithm.Depolar532;
+            _topDTS.SelectedDataTypeChanged += new EventHandler<SelectedDataTypeChangedEventArgs>(topDTS_SelectedDataTypeChanged);
+            _bottomDTS.SelectedDataTypeChanged += new EventHandler<SelectedDataTypeChangedEventArgs>(bottomDTS_SelectedDataTypeChanged);
+            SelectedAlgrithms = (FluxAlgrithm)(_topDTS.SelectedDataType | _bottomDTS.SelectedDataType);
+            _topPalette.Palette.Range = AlgrithmUtility.GetRangeByAlgrithm(FluxAlgrithm.SR532);
+            _bottomPalette.Palette.Range = AlgrithmUtility.GetRangeByAlgrithm(FluxAlgrithm.Depolar532);
+
+            // A limit set before the template existed takes effect now.
+            if (EnableRangeLimit)
+                OnEnableRangeLimitationChanged();
+        }
+
 
         private void _btnSetParam_Click(object sender, RoutedEventArgs e)
         {

@@ -32,6 +32,61 @@ namespace FluxUI.Common
         {
             FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(FluxBasicDataView), new FrameworkPropertyMetadata(typeof(FluxBasicDataView)));
         }
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+
+            _statuInfo = Template.FindName("PART_StatuInfo", this) as TextBlock;
+            _plotterFluxProfileHorizontalAxis = Template.FindName("PART_PlotterFluxProfileHorizontalAxis", this) as TextBlock;
+            _plotterFluxProfileHorizontalAxisUnit = Template.FindName("PART_PlotterFluxProfileHorizontalAxisUnit", this) as TextBlock;
+            _dataTypeSelector = Template.FindName("PART_DataTypeSelector", this) as DataTypeVisualSelector;
+            _plotter = Template.FindName("PART_Plotter", this) as Plotter2DEx;
+            _palette = Template.FindName("PART_Palette", this) as PalettePanel;
+            _plotterProfile = Template.FindName("PART_PlotterProfile", this) as Plotter2DEx;
+            _plotterDiffSpace = Template.FindName("PART_PlotterDiffSpace", this) as Plotter2DEx;
+            _btnSetSideAngle = Template.FindName("PART_BtnSetSideAngle", this) as Button;
+            _btnComputeRange = Template.FindName("PART_BtnComputeRange", this) as Button;
+            _btnExport = Template.FindName("PART_BtnExport", this) as Button;
+            _btnSetParam = Template.FindName("PART_BtnSetParam", this) as Button;
+            _lbxRanges = Template.FindName("PART_LbxRanges", this) as ListBox;
+            _fluxProfileLine = Template.FindName("PART_FluxProfileLine", this) as LineGraphEx;
+
+            _btnSetSideAngle.Click += new RoutedEventHandler(btnSetSideAngle_Click);
+            _btnComputeRange.Click += new RoutedEventHandler(_btnComputeRange_Click);
+            _btnExport.Click += new RoutedEventHandler(_btnExport_Click);
+            _btnSetParam.Click += new RoutedEventHandler(_btnSetParam_Click);
+
+            _plotter.HeightLabelProvider = GetTickLableString;
+            _plotterProfile.HeightLabelProvider = GetTickLableString;
+
+            // LoadFluxSettings fills the bands in place, and the list shows them.
+            Ranges = new ObservableCollection<HeightRange>();
+            _lbxRanges.ItemsSource = Ranges;
+
+            _dvb = new DataVisualBuilder(_plotter, new DataVisual[]
+                {
+                    new HeatmapDataVisual((int)FluxAlgrithm.PM10Flux, "{0:F3}", _palette.Palette,
+                        OnFluxPlotVerticalCursorChangedDelegate, null, OnFluxPlotHeatmapSelected, OnFluxPlotHeatmapRemoving),
+                    new HeatmapDataVisual((int)FluxAlgrithm.PM25Flux, "{0:F3}", _palette.Palette,
+                        OnFluxPlotVerticalCursorChangedDelegate, null, OnFluxPlotHeatmapSelected, OnFluxPlotHeatmapRemoving)
+                });
+
+            // The first selection is made before the handler is attached, so it does not fire it.
+            _dataTypeSelector.VisualDataTypes = new VisualDataType[]
+                {
+                    new VisualDataType((int)FluxAlgrithm.PM10Flux, true),
+                    new VisualDataType((int)FluxAlgrithm.PM25Flux, true)
+                };
+            _dataTypeSelector.SelectedDataType = (int)FluxAlgrithm.PM10Flux;
+            _dataTypeSelector.SelectedDataTypeChanged += new EventHandler<SelectedDataTypeChangedEventArgs>(fluxDTS_SelectedDataTypeChanged);
+            SelectedAlgrithms = (FluxAlgrithm)_dataTypeSelector.SelectedDataType;
+            _palette.Palette.Range = AlgrithmUtility.GetRangeByAlgrithm(FluxAlgrithm.PM10Flux);
+
+            // A limit set before the template existed takes effect now.
+            if (EnableRangeLimit)
+                OnEnableRangeLimitationChanged();
+        }
         #region Dependency Properties
 
 

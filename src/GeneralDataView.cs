@@ -78,6 +78,64 @@ namespace FluxUI.Common {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(GeneralDataView), new FrameworkPropertyMetadata(typeof(GeneralDataView)));
         }
 
+        public override void OnApplyTemplate() {
+            base.OnApplyTemplate();
+
+            _statuInfo = Template.FindName("PART_StatuInfo", this) as TextBlock;
+            _plotterPMProfileHorizontalAxis = Template.FindName("PART_PlotterPMProfileHorizontalAxis", this) as TextBlock;
+            _plotterPMProfileHorizontalAxisUnit = Template.FindName("PART_PlotterPMProfileHorizontalAxisUnit", this) as TextBlock;
+            _plotterFluxProfileHorizontalAxis = Template.FindName("PART_PlotterFluxProfileHorizontalAxis", this) as TextBlock;
+            _plotterFluxProfileHorizontalAxisUnit = Template.FindName("PART_PlotterFluxProfileHorizontalAxisUnit", this) as TextBlock;
+            _pmtDataTypeSelector = Template.FindName("PART_PmtDataTypeSelector", this) as DataTypeVisualSelector;
+            _fluxDataTypeSelector = Template.FindName("PART_FluxDataTypeSelector", this) as DataTypeVisualSelector;
+            _plotterPM = Template.FindName("PART_PlotterPM", this) as Plotter2DEx;
+            _plotterFLX = Template.FindName("PART_PlotterFLX", this) as Plotter2DEx;
+            _plotterPMProfile = Template.FindName("PART_PlotterPMProfile", this) as Plotter2DEx;
+            _plotterFLXProfile = Template.FindName("PART_PlotterFLXProfile", this) as Plotter2DEx;
+            _palettePM = Template.FindName("PART_PalettePM", this) as PalettePanel;
+            _paletteFlux = Template.FindName("PART_PaletteFlux", this) as PalettePanel;
+            _flxProfileLine = Template.FindName("PART_FlxProfileLine", this) as LineGraphEx;
+            _windSpeedLine = Template.FindName("PART_WindSpeedLine", this) as LineGraphEx;
+            _pmProfileLine = Template.FindName("PART_PmProfileLine", this) as LineGraphEx;
+            _windChart = Template.FindName("PART_WindChart", this) as DevMarkerChart;
+            _windChart1 = Template.FindName("PART_WindChart1", this) as DevMarkerChart;
+            _windChart2 = Template.FindName("PART_WindChart2", this) as DevMarkerChart;
+            _btnSetSideAngle = Template.FindName("PART_BtnSetSideAngle", this) as Button;
+            _btnSetParam = Template.FindName("PART_BtnSetParam", this) as Button;
+
+            _btnSetSideAngle.Click += btnSetSideAngle_Click;
+            _btnSetParam.Click += _btnSetParam_Click;
+            _plotterPM.VerticalCursorValueChanged += _plotterPM_VerticalCursor_ValueChanged;
+            _plotterFLX.VerticalCursorValueChanged += _plotterFLX_VerticalCursor_ValueChanged;
+
+            // The wind charts over the heatmaps show every kept wind bin.
+            _windChart1.ItemsSource = _windGraphDataSource;
+            _windChart2.ItemsSource = _windGraphDataSource;
+
+            _plotterPM.HeightLabelProvider = GetTickLableString;
+            _plotterFLX.HeightLabelProvider = GetTickLableString;
+            _plotterPMProfile.HeightLabelProvider = GetTickLableString;
+            _plotterFLXProfile.HeightLabelProvider = GetTickLableString;
+
+            _dvbPMT = BuildDataVisual(_plotterPM, _palettePM, OnPMPlotVerticalCursorChangedDelegate, null, OnPMPlotHeatmapSelected, OnPMPlotHeatmapRemoving);
+            _dvbFLX = BuildDataVisual(_plotterFLX, _paletteFlux, OnFlxPlotVerticalCursorChangedDelegate, null, OnFluxPlotHeatmapSelected, OnFLXPlotHeatmapRemoving);
+
+            // The first selection is made before the handlers are attached, so it does not fire
+            // them. WindSpeed is always loaded, as the selector handlers do.
+            _pmtDataTypeSelector.VisualDataTypes = GetVisualDataTypes();
+            _pmtDataTypeSelector.SelectedDataType = (int)FluxAlgrithm.BackscatteringCoeff;
+            _fluxDataTypeSelector.VisualDataTypes = GetVisualDataTypes();
+            _fluxDataTypeSelector.SelectedDataType = (int)FluxAlgrithm.ExtinctionCoeff;
+            _pmtDataTypeSelector.SelectedDataTypeChanged += _pmtDataTypeSelector_SelectedDataTypeChanged;
+            _fluxDataTypeSelector.SelectedDataTypeChanged += _fluxDataTypeSelector_SelectedDataTypeChanged;
+            SelectedAlgrithms = (FluxAlgrithm)(_pmtDataTypeSelector.SelectedDataType | _fluxDataTypeSelector.SelectedDataType | (int)FluxAlgrithm.WindSpeed);
+            _palettePM.Palette.Range = AlgrithmUtility.GetRangeByAlgrithm(FluxAlgrithm.BackscatteringCoeff);
+            _paletteFlux.Palette.Range = AlgrithmUtility.GetRangeByAlgrithm(FluxAlgrithm.ExtinctionCoeff);
+
+            // A limit set before the template existed takes effect now.
+            if (EnableRangeLimit) { OnEnableRangeLimitationChanged(); }
+        }
+
         void _plotterPM_VerticalCursor_ValueChanged(object sender, LidarWare.Controls.WPF.CursorValueChangedEventArgs e) {
             WindProfileData data = FindWindDataByDatetime(e.Value);
             if (data != null) {
