@@ -322,10 +322,12 @@ namespace FluxUI.Common
                 // NaN marks "no valid sample yet", so a band with no valid bins yields a NaN point
                 // for that time rather than zero.
                 float v = float.NaN;
+                int count = 0;
                 for (int j = start; j <= end; j++)
                 {
                     if (!float.IsNaN(_flxInoutDatas[i].Value[j]))
                     {
+                        count++;
                         if (float.IsNaN(v))
                             v = _flxInoutDatas[i].Value[j];
                         else
@@ -334,9 +336,8 @@ namespace FluxUI.Common
                 }
                 if (!float.IsNaN(v))
                 {
-                    // Divides by the full bin count, including bins that were NaN and skipped, so
-                    // NaN bins pull the average down rather than being excluded.
-                    v = v / (end - start + 1);
+                    // Divides by the valid bins only, so NaN bins are left out of the average.
+                    v = v / count;
                 }
                 // One point per loaded record, in the order records arrived. The x value is the
                 // acquisition time in plot units.

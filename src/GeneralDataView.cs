@@ -195,9 +195,10 @@ namespace FluxUI.Common {
                 data[i].Y = raw.ProfileData[i].Range;
                 // The direction is measured relative to the flux side angle. With a side angle of
                 // 30 and a direction of 100, wd is 70, so the speed is plotted as negative; with a
-                // direction of 250, wd is 220, so it is plotted as positive. A wd below zero also
-                // counts as below 180.
+                // direction of 250, wd is 220, so it is plotted as positive. A wd below zero is
+                // wrapped into 0..360 first, so a direction of 20 gives wd 350, also positive.
                 float wd = raw.ProfileData[i].WindDirection - (float)Project.FluxSideAngle;
+                if (wd < 0.0f) { wd += 360.0f; }
 
                 if (wd < 180.0f) { data[i].X = -1.0f * raw.ProfileData[i].WindSpeed; }
                 else { data[i].X = raw.ProfileData[i].WindSpeed; }

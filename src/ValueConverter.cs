@@ -73,13 +73,13 @@ namespace FluxUI.Common
             else
             {
                 // The value must be a boxed float, or the cast throws. Rounding to one decimal
-                // picks the band, and the first test that matches wins, so exactly 1.0 shows
-                // Level0 and not Level1.
+                // picks the band, and each band starts at its lower bound, so exactly 1.0 shows
+                // Level1.
                 var speed = Math.Round((float)value, 1);
                 Geometry result;
                 // Speeds below zero also fall into Level0, and anything from 60 upward gets
                 // Level60.
-                if (speed <= 1)
+                if (speed < 1)
                     result = Level0;
                 else if (speed >= 1 && speed < 2)
                     result = Level1;
