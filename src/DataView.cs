@@ -128,16 +128,15 @@ namespace FluxUI.Common
         }
 
         /// <summary>
-        /// A change calls the hook only once the template is applied, since the hooks work on its
-        /// parts; the views apply the value they hold then in OnApplyTemplate.
+        /// A change calls the hook once the template is applied; the views apply the value they
+        /// hold then in OnApplyTemplate.
         /// </summary>
         private static PropertyMetadata HookMetadata(object defaultValue, Action<DataView> hook)
         {
             return new PropertyMetadata(defaultValue, (sender, args) =>
             {
                 DataView view = (DataView)sender;
-                if (VisualTreeHelper.GetChildrenCount(view) > 0)
-                    hook(view);
+                view.InvokeOnParts(() => hook(view));
             });
         }
 
@@ -197,20 +196,34 @@ namespace FluxUI.Common
             Serializer.ToXMLFile<ExtMethod>(method, FluxProject.DefaultExtMethodFile);
         }
 
-        // The project computes on a worker thread; the views hear of it on the UI thread.
+        /// <summary>
+        /// Runs the action on the UI thread if the template's parts, which the hooks and
+        /// notifications work on, are there: a view whose template is not applied yet, such as one
+        /// on a tab never shown, skips it.
+        /// </summary>
+        private void InvokeOnParts(Action action)
+        {
+            Dispatcher.Invoke(new Action(() =>
+            {
+                if (VisualTreeHelper.GetChildrenCount(this) > 0)
+                    action();
+            }));
+        }
+
+        // The project computes on a worker thread.
         private void Project_ComputeBegin(object sender, EventArgs e)
         {
-            Dispatcher.Invoke(new Action(NotifyProjectComputeBegin));
+            InvokeOnParts(NotifyProjectComputeBegin);
         }
 
         private void Project_RawDataComputing(object sender, EventArgs e)
         {
-            Dispatcher.Invoke(new Action(NotifyProjectRawDataComputing));
+            InvokeOnParts(NotifyProjectRawDataComputing);
         }
 
         private void Project_ComputeEnd(object sender, EventArgs e)
         {
-            Dispatcher.Invoke(new Action(NotifyProjectComputeEnd));
+            InvokeOnParts(NotifyProjectComputeEnd);
         }
 
         public abstract void OnEnableRangeLimitationChanged();
