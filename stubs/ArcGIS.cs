@@ -63,11 +63,6 @@ namespace ESRI.ArcGIS.Client
         {
             element.SetValue(EnvelopeProperty, envelope);
         }
-
-        public static Envelope GetEnvelope(UIElement element)
-        {
-            return (Envelope)element.GetValue(EnvelopeProperty);
-        }
     }
 }
 

@@ -80,11 +80,6 @@ namespace Microsoft.Research.DynamicDataDisplay.Charts
         {
             obj.SetValue(DescriptionProperty, description);
         }
-
-        public static string GetDescription(DependencyObject obj)
-        {
-            return (string)obj.GetValue(DescriptionProperty);
-        }
     }
 }
 
