@@ -138,11 +138,16 @@ namespace FluxUI.Common
                     SaveDefaultExtMethod(dlg.ExtinctionCoefficientMethod);
                 
                 // A custom parameter file is read only when defaults are off; if the file is
-                // missing or malformed, deserialization fails here, before anything is saved or
-                // recomputed.
+                // missing or malformed, the user is told and nothing is saved or recomputed.
                 if (!dlg.UseDefaultParam)
                 {
-                    AlgrithmParams ap = LidarWare.Tools.Serializer.FromXMLFile<AlgrithmParams>(CustomParamFile);
+                    AlgrithmParams ap;
+                    try { ap = LidarWare.Tools.Serializer.FromXMLFile<AlgrithmParams>(CustomParamFile); }
+                    catch (Exception)
+                    {
+                        MessageBox.Show(string.Format("文件格式不正确，请检查\n{0}", CustomParamFile), "选取反演参数配置文件", MessageBoxButton.OK);
+                        return;
+                    }
                     Project.PMComputingParameter = ap;
                 }
 
@@ -521,7 +526,7 @@ namespace FluxUI.Common
                     new HeatmapDataVisual((int)FluxAlgrithm.Ext354, "{0:F3}", palette.Palette,
                         onVerticalCursorChanged, onHorizonCursorChanged, onHeatmapDataInitialized, onHeatmapDataRemoving),
 
-                    new HeatmapDataVisual((int)FluxAlgrithm.Ext355_Part, "{0:F0}", palette.Palette,
+                    new HeatmapDataVisual((int)FluxAlgrithm.Ext355_Part, "{0:F3}", palette.Palette,
                         onVerticalCursorChanged, onHorizonCursorChanged, onHeatmapDataInitialized, onHeatmapDataRemoving),
 
                     new HeatmapDataVisual((int)FluxAlgrithm.Ext532, "{0:F2}", palette.Palette,

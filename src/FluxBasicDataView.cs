@@ -238,7 +238,7 @@ namespace FluxUI.Common
                 RangeLength = settings.RangeLength;
                 // Band width is an integer quotient, so any remainder goes to the last band. For
                 // example Min 0, Max 3000, Length 7 gives h = 428, six bands of 428 and a last
-                // band from 2568 to 3000. A RangeLength of zero throws DivideByZeroException here.
+                // band from 2568 to 3000. The compute button saves no RangeLength below one.
                 int h = (RangeMax - RangeMin) / RangeLength;
                 int i = 0;
                 // Builds RangeLength - 1 equal bands; the loop leaves i at RangeLength - 1 so the
@@ -444,9 +444,15 @@ namespace FluxUI.Common
                     if (!dlg.UseDefaultParam)
                     {
                         // Custom parameters are read from the chosen file only when defaults are
-                        // turned off. A missing or invalid file throws here, before anything is
-                        // saved.
-                        AlgrithmParams param = Serializer.FromXMLFile<AlgrithmParams>(CustomParamFile);
+                        // turned off. A missing or invalid file is reported, and nothing is saved
+                        // or recomputed.
+                        AlgrithmParams param;
+                        try { param = Serializer.FromXMLFile<AlgrithmParams>(CustomParamFile); }
+                        catch (Exception)
+                        {
+                            MessageBox.Show(string.Format("文件格式不正确，请检查\n{0}", CustomParamFile), "选取反演参数配置文件", MessageBoxButton.OK);
+                            return;
+                        }
                         Project.PMComputingParameter = param;
                     }
                     Project.SavePMTAlgrithmParams();
@@ -471,6 +477,13 @@ namespace FluxUI.Common
         private void _btnComputeRange_Click(object sender, RoutedEventArgs e)
         {
             if (Project == null) return;
+            // A band count below one would divide by zero when the bands are built, so it is
+            // refused before it is saved.
+            if (RangeLength < 1)
+            {
+                MessageBox.Show("高度分段数必须大于 0。");
+                return;
+            }
 
             string flxSettingName = Path.Combine(Project.ProjectRoot, "FluxBasicDataView.Settings");
             FluxBasicDataViewSettings Settings = new FluxBasicDataViewSettings();

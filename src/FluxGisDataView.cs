@@ -517,40 +517,52 @@ namespace FluxUI.Common
             // updates go back through the dispatcher.
             new Thread(new ParameterizedThreadStart(param =>
             {
-                RegistryKey reg = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\AVORS");
-                if (reg != null)
+                // A missing LocalMapPath value or a folder that cannot be deleted ends the
+                // cleanup; the error is shown in the status text instead of the done message.
+                try
                 {
-                    string localMapPath = (string)reg.GetValue("LocalMapPath");
-                    reg.Close();
-                    string[] dirs = Directory.GetDirectories(localMapPath);
-                    for (int i = 0; i < dirs.Length; i++)
+                    RegistryKey reg = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\AVORS");
+                    if (reg != null)
                     {
-                        // Copies i into a local so each queued status update shows its own folder
-                        // number rather than the loop's final value.
-                        int index = i;
+                        string localMapPath = (string)reg.GetValue("LocalMapPath");
+                        reg.Close();
+                        string[] dirs = Directory.GetDirectories(localMapPath);
+                        for (int i = 0; i < dirs.Length; i++)
+                        {
+                            // Copies i into a local so each queued status update shows its own folder
+                            // number rather than the loop's final value.
+                            int index = i;
+                            this.Dispatcher.BeginInvoke(new Action(() =>
+                            {
+                                _statuInfo.Text = string.Format("清理旧版地图文件夹 ... {0}", index + 1);
+                            }));
+                            // Folders whose path contains one of these map names are kept. Every other
+                            // folder under LocalMapPath is deleted together with its contents.
+                            if (dirs[i].Contains("GoogleMap") ||
+                                 dirs[i].Contains("AMap") ||
+                                  dirs[i].Contains("BaiduMap") ||
+                                    dirs[i].Contains("Tianditu"))
+                            { }
+                            else Directory.Delete(dirs[i], true);
+                        }
                         this.Dispatcher.BeginInvoke(new Action(() =>
                         {
-                            _statuInfo.Text = string.Format("清理旧版地图文件夹 ... {0}", index + 1);
+                            _statuInfo.Text = string.Format("清理旧版地图完成 ... ");
                         }));
-                        // Folders whose path contains one of these map names are kept. Every other
-                        // folder under LocalMapPath is deleted together with its contents.
-                        if (dirs[i].Contains("GoogleMap") ||
-                             dirs[i].Contains("AMap") ||
-                              dirs[i].Contains("BaiduMap") ||
-                                dirs[i].Contains("Tianditu"))
-                        { }
-                        else Directory.Delete(dirs[i], true);
+                        // The "done" message stays visible for about one second before the saved
+                        // status text is restored.
+                        Thread.Sleep(1000);
+                        this.Dispatcher.BeginInvoke(new Action(() =>
+                        {
+                            _statuInfo.Text = tempMessage;
+                        }));
                     }
+                }
+                catch (Exception ex)
+                {
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        _statuInfo.Text = string.Format("清理旧版地图完成 ... ");
-                    }));
-                    // The "done" message stays visible for about one second before the saved
-                    // status text is restored.
-                    Thread.Sleep(1000);
-                    this.Dispatcher.BeginInvoke(new Action(() =>
-                    {
-                        _statuInfo.Text = tempMessage;
+                        _statuInfo.Text = string.Format("清理旧版地图失败 ... {0}", ex.Message);
                     }));
                 }
             })).Start();

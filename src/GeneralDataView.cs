@@ -331,9 +331,15 @@ namespace FluxUI.Common {
                 if (cpdlg.SetDefaultExtMethod) { SaveDefaultExtMethod(cpdlg.ExtinctionCoefficientMethod); }
 
                 // Custom parameters are read from the chosen file before they are saved, so the
-                // recompute below uses them.
+                // recompute below uses them. A missing or malformed file is reported and nothing
+                // is saved or recomputed.
                 if (!cpdlg.UseDefaultParam) {
-                    AlgrithmParams p = Serializer.FromXMLFile<AlgrithmParams>(CustomParamFile);
+                    AlgrithmParams p;
+                    try { p = Serializer.FromXMLFile<AlgrithmParams>(CustomParamFile); }
+                    catch (Exception) {
+                        MessageBox.Show(string.Format("文件格式不正确，请检查\n{0}", CustomParamFile), "选取反演参数配置文件", MessageBoxButton.OK);
+                        return;
+                    }
                     Project.PMComputingParameter = p;
                 }
 

@@ -103,10 +103,10 @@ namespace FluxUI.Common
 
         private void ChangeUseDefaultParamExcuted(object sender, ExecutedRoutedEventArgs e)
         {
-            // The radio buttons are looked up through the window template. UseDefaultParam changes
-            // only when both are found.
-            var enableRadioButton = this.Template.FindName("enableDefaultParams", this) as RadioButton;
-            var disableRadioButton = this.Template.FindName("disableDefaultParams", this) as RadioButton;
+            // The radio buttons are looked up by name in the window content. UseDefaultParam
+            // changes only when both are found.
+            var enableRadioButton = this.FindName("enableDefaultParams") as RadioButton;
+            var disableRadioButton = this.FindName("disableDefaultParams") as RadioButton;
             if (enableRadioButton != null && disableRadioButton != null)
             {
                 this.UseDefaultParam = enableRadioButton.IsChecked.Value;
