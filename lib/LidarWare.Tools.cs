@@ -7,8 +7,7 @@ namespace LidarWare.Tools
 {
     /// <summary>
     /// Every data type the lidar solver produces, one bit each, so a selection of several types is
-    /// their bitwise OR. The general view names the aerosol types after its own channels; those
-    /// names are aliases of the aerosol view's names and carry the same values.
+    /// their bitwise OR.
     /// </summary>
     [Flags]
     public enum FluxAlgrithm
@@ -37,26 +36,6 @@ namespace LidarWare.Tools
         WindSpeed = 0x00200000,
         MarsFluxRoseDataTotal = 0x04000000,
         MarsFluxRoseDataDynamic = 0x08000000,
-
-        ComputeRatio = Beta532_Sum,
-        VolumeDepolarizationRatio = Beta1064_Sum,
-        BackscatteringCoeff = SR532,
-        ExtinctionCoeff = Depolar532,
-        BackscatteringCoeffAbsConvergence = W1064,
-        BackscatteringCoeffSuppressed = V532,
-        BackscatteringCoeffRatio = Lr532,
-        BackscatteringCoeffAbsConvergenceRatio = ParticlConc,
-        BackscatteringCoeffConvergence = Beta532_Mol,
-        BackscatteringCoeffDegradation = Beta532_Part,
-        ExtinctionCoeffRatio = Lr355,
-        FovConstant = Ext1064,
-        TotalTC = Ext532_Part,
-        BaselineT = Ext354,
-        FluxBucketState = Ext355_Part,
-        FiberCalibration = Ext532,
-        BaselineC = A532,
-        CloudTopHeight = Cloud,
-        PBLHeight = PBL,
     }
 
     public enum ExtMethod

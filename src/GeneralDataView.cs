@@ -123,14 +123,14 @@ namespace FluxUI.Common {
             // The first selection is made before the handlers are attached, so it does not fire
             // them. WindSpeed is always loaded, as the selector handlers do.
             _pmtDataTypeSelector.VisualDataTypes = GetVisualDataTypes();
-            _pmtDataTypeSelector.SelectedDataType = (int)FluxAlgrithm.BackscatteringCoeff;
+            _pmtDataTypeSelector.SelectedDataType = (int)FluxAlgrithm.SR532;
             _fluxDataTypeSelector.VisualDataTypes = GetVisualDataTypes();
-            _fluxDataTypeSelector.SelectedDataType = (int)FluxAlgrithm.ExtinctionCoeff;
+            _fluxDataTypeSelector.SelectedDataType = (int)FluxAlgrithm.Depolar532;
             _pmtDataTypeSelector.SelectedDataTypeChanged += _pmtDataTypeSelector_SelectedDataTypeChanged;
             _fluxDataTypeSelector.SelectedDataTypeChanged += _fluxDataTypeSelector_SelectedDataTypeChanged;
             SelectedAlgrithms = (FluxAlgrithm)(_pmtDataTypeSelector.SelectedDataType | _fluxDataTypeSelector.SelectedDataType | (int)FluxAlgrithm.WindSpeed);
-            _palettePM.Palette.Range = AlgrithmUtility.GetRangeByAlgrithm(FluxAlgrithm.BackscatteringCoeff);
-            _paletteFlux.Palette.Range = AlgrithmUtility.GetRangeByAlgrithm(FluxAlgrithm.ExtinctionCoeff);
+            _palettePM.Palette.Range = AlgrithmUtility.GetRangeByAlgrithm(FluxAlgrithm.SR532);
+            _paletteFlux.Palette.Range = AlgrithmUtility.GetRangeByAlgrithm(FluxAlgrithm.Depolar532);
 
             // A limit set before the template existed takes effect now.
             if (EnableRangeLimit) { OnEnableRangeLimitationChanged(); }
@@ -565,44 +565,43 @@ namespace FluxUI.Common {
 
         VisualDataType[] GetVisualDataTypes() {
             VisualDataType[] dts = null;
-            // Diagnostic mode adds ComputeRatio, VolumeDepolarizationRatio,
-            // BackscatteringCoeffAbsConvergence, BackscatteringCoeffSuppressed and BaselineC to
-            // the types offered. PBLHeight and CloudTopHeight are passed with false.
+            // Diagnostic mode adds Beta532_Sum, Beta1064_Sum, W1064, V532 and A532 to the types
+            // offered. PBL and Cloud are passed with false.
             if (this.Dignostic) {
                 dts = new VisualDataType[]{
-                    new VisualDataType((int)FluxAlgrithm.ComputeRatio,true),
-                    new VisualDataType((int)FluxAlgrithm.VolumeDepolarizationRatio,true),
-                    new VisualDataType((int)FluxAlgrithm.BackscatteringCoeff,true),
-                    new VisualDataType((int)FluxAlgrithm.ExtinctionCoeff,true),
-                    new VisualDataType((int)FluxAlgrithm.FovConstant,true),
-                    new VisualDataType((int)FluxAlgrithm.FiberCalibration,true),
-                    new VisualDataType((int)FluxAlgrithm.BackscatteringCoeffConvergence,true),
-                    new VisualDataType((int)FluxAlgrithm.BackscatteringCoeffDegradation,true),
-                    new VisualDataType((int)FluxAlgrithm.TotalTC,true),
-                    new VisualDataType((int)FluxAlgrithm.BackscatteringCoeffRatio,true),
-                    new VisualDataType((int)FluxAlgrithm.BackscatteringCoeffAbsConvergenceRatio,true),
-                    new VisualDataType((int)FluxAlgrithm.BackscatteringCoeffAbsConvergence,true),
-                    new VisualDataType((int)FluxAlgrithm.BackscatteringCoeffSuppressed,true),
-                    new VisualDataType((int)FluxAlgrithm.BaselineC,true),
-                    new VisualDataType((int)FluxAlgrithm.FluxBucketState,true),
-                    new VisualDataType((int)FluxAlgrithm.PBLHeight,false),
-                    new VisualDataType((int)FluxAlgrithm.CloudTopHeight,false)
+                    new VisualDataType((int)FluxAlgrithm.Beta532_Sum,true),
+                    new VisualDataType((int)FluxAlgrithm.Beta1064_Sum,true),
+                    new VisualDataType((int)FluxAlgrithm.SR532,true),
+                    new VisualDataType((int)FluxAlgrithm.Depolar532,true),
+                    new VisualDataType((int)FluxAlgrithm.Ext1064,true),
+                    new VisualDataType((int)FluxAlgrithm.Ext532,true),
+                    new VisualDataType((int)FluxAlgrithm.Beta532_Mol,true),
+                    new VisualDataType((int)FluxAlgrithm.Beta532_Part,true),
+                    new VisualDataType((int)FluxAlgrithm.Ext532_Part,true),
+                    new VisualDataType((int)FluxAlgrithm.Lr532,true),
+                    new VisualDataType((int)FluxAlgrithm.ParticlConc,true),
+                    new VisualDataType((int)FluxAlgrithm.W1064,true),
+                    new VisualDataType((int)FluxAlgrithm.V532,true),
+                    new VisualDataType((int)FluxAlgrithm.A532,true),
+                    new VisualDataType((int)FluxAlgrithm.Ext355_Part,true),
+                    new VisualDataType((int)FluxAlgrithm.PBL,false),
+                    new VisualDataType((int)FluxAlgrithm.Cloud,false)
                 };
             }
             else {
                 dts = new VisualDataType[]{
-                    new VisualDataType((int)FluxAlgrithm.BackscatteringCoeff,true),
-                    new VisualDataType((int)FluxAlgrithm.ExtinctionCoeff,true),
-                    new VisualDataType((int)FluxAlgrithm.FovConstant,true),
-                    new VisualDataType((int)FluxAlgrithm.FiberCalibration,true),
-                    new VisualDataType((int)FluxAlgrithm.BackscatteringCoeffConvergence,true),
-                    new VisualDataType((int)FluxAlgrithm.BackscatteringCoeffDegradation,true),
-                    new VisualDataType((int)FluxAlgrithm.TotalTC,true),
-                    new VisualDataType((int)FluxAlgrithm.BackscatteringCoeffRatio,true),
-                    new VisualDataType((int)FluxAlgrithm.BackscatteringCoeffAbsConvergenceRatio,true),
-                    new VisualDataType((int)FluxAlgrithm.FluxBucketState,true),
-                    new VisualDataType((int)FluxAlgrithm.PBLHeight,false),
-                    new VisualDataType((int)FluxAlgrithm.CloudTopHeight,false)
+                    new VisualDataType((int)FluxAlgrithm.SR532,true),
+                    new VisualDataType((int)FluxAlgrithm.Depolar532,true),
+                    new VisualDataType((int)FluxAlgrithm.Ext1064,true),
+                    new VisualDataType((int)FluxAlgrithm.Ext532,true),
+                    new VisualDataType((int)FluxAlgrithm.Beta532_Mol,true),
+                    new VisualDataType((int)FluxAlgrithm.Beta532_Part,true),
+                    new VisualDataType((int)FluxAlgrithm.Ext532_Part,true),
+                    new VisualDataType((int)FluxAlgrithm.Lr532,true),
+                    new VisualDataType((int)FluxAlgrithm.ParticlConc,true),
+                    new VisualDataType((int)FluxAlgrithm.Ext355_Part,true),
+                    new VisualDataType((int)FluxAlgrithm.PBL,false),
+                    new VisualDataType((int)FluxAlgrithm.Cloud,false)
                 };
             }
 
@@ -618,25 +617,25 @@ namespace FluxUI.Common {
             // Every visual shares the one palette, so a palette range change affects whichever
             // heatmap is shown. The format strings set the precision of the displayed values.
             DataVisualBuilder dvb = new DataVisualBuilder(plot, new DataVisual[]{
-                new HeatmapDataVisual((int)FluxAlgrithm.ComputeRatio,"{0:F0}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
-                new HeatmapDataVisual((int)FluxAlgrithm.VolumeDepolarizationRatio,"{0:F0}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
-                new HeatmapDataVisual((int)FluxAlgrithm.BackscatteringCoeff,"{0:F3}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
-                new HeatmapDataVisual((int)FluxAlgrithm.ExtinctionCoeff,"{0:F4}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
-                new HeatmapDataVisual((int)FluxAlgrithm.BackscatteringCoeffAbsConvergence,"{0:F3}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
-                new HeatmapDataVisual((int)FluxAlgrithm.BackscatteringCoeffSuppressed,"{0:F3}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
-                new HeatmapDataVisual((int)FluxAlgrithm.BackscatteringCoeffRatio,"{0:F1}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
-                new HeatmapDataVisual((int)FluxAlgrithm.BackscatteringCoeffAbsConvergenceRatio,"{0:F1}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
-                new HeatmapDataVisual((int)FluxAlgrithm.BackscatteringCoeffConvergence,"{0:F3}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
-                new HeatmapDataVisual((int)FluxAlgrithm.BackscatteringCoeffDegradation,"{0:F3}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
-                new HeatmapDataVisual((int)FluxAlgrithm.ExtinctionCoeffRatio,"{0:F3}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
-                new HeatmapDataVisual((int)FluxAlgrithm.FovConstant,"{0:F3}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
-                new HeatmapDataVisual((int)FluxAlgrithm.TotalTC,"{0:F3}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
-                new HeatmapDataVisual((int)FluxAlgrithm.BaselineT,"{0:F3}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
-                new HeatmapDataVisual((int)FluxAlgrithm.FluxBucketState,"{0:F0}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
-                new HeatmapDataVisual((int)FluxAlgrithm.FiberCalibration,"{0:F2}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
-                new HeatmapDataVisual((int)FluxAlgrithm.BaselineC,"{0:F2}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
-                new MultiPointListMarkerDataVisual((int)FluxAlgrithm.CloudTopHeight,"{0:F0} 米",new Color[]{Colors.White,Colors.White,Colors.White,Colors.White},new string[]{"云层","云层","云层","云层"}),
-                new MultiPointListMarkerDataVisual((int)FluxAlgrithm.PBLHeight,"{0:F0} 米",new Color[]{Colors.White,Colors.White},new string[]{"PBL","PBL"}),
+                new HeatmapDataVisual((int)FluxAlgrithm.Beta532_Sum,"{0:F0}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
+                new HeatmapDataVisual((int)FluxAlgrithm.Beta1064_Sum,"{0:F0}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
+                new HeatmapDataVisual((int)FluxAlgrithm.SR532,"{0:F3}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
+                new HeatmapDataVisual((int)FluxAlgrithm.Depolar532,"{0:F4}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
+                new HeatmapDataVisual((int)FluxAlgrithm.W1064,"{0:F3}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
+                new HeatmapDataVisual((int)FluxAlgrithm.V532,"{0:F3}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
+                new HeatmapDataVisual((int)FluxAlgrithm.Lr532,"{0:F1}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
+                new HeatmapDataVisual((int)FluxAlgrithm.ParticlConc,"{0:F1}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
+                new HeatmapDataVisual((int)FluxAlgrithm.Beta532_Mol,"{0:F3}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
+                new HeatmapDataVisual((int)FluxAlgrithm.Beta532_Part,"{0:F3}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
+                new HeatmapDataVisual((int)FluxAlgrithm.Lr355,"{0:F3}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
+                new HeatmapDataVisual((int)FluxAlgrithm.Ext1064,"{0:F3}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
+                new HeatmapDataVisual((int)FluxAlgrithm.Ext532_Part,"{0:F3}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
+                new HeatmapDataVisual((int)FluxAlgrithm.Ext354,"{0:F3}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
+                new HeatmapDataVisual((int)FluxAlgrithm.Ext355_Part,"{0:F0}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
+                new HeatmapDataVisual((int)FluxAlgrithm.Ext532,"{0:F2}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
+                new HeatmapDataVisual((int)FluxAlgrithm.A532,"{0:F2}",palette.Palette,onVerticalCursorChanged,onHorizonCursorChanged,onHeatmapDataInitialized,onHeatmapDataRemoving),
+                new MultiPointListMarkerDataVisual((int)FluxAlgrithm.Cloud,"{0:F0} 米",new Color[]{Colors.White,Colors.White,Colors.White,Colors.White},new string[]{"云层","云层","云层","云层"}),
+                new MultiPointListMarkerDataVisual((int)FluxAlgrithm.PBL,"{0:F0} 米",new Color[]{Colors.White,Colors.White},new string[]{"PBL","PBL"}),
             });
 
             return dvb;

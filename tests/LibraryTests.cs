@@ -84,15 +84,13 @@ namespace FluxUI.Tests
         }
 
         [Fact]
-        public void DataTypesAreSingleBitsAndAliasesShareThem()
+        public void DataTypesAreSingleBits()
         {
-            int[] values = Enum.GetValues(typeof(FluxAlgrithm)).Cast<int>().Distinct().ToArray();
+            int[] values = Enum.GetValues(typeof(FluxAlgrithm)).Cast<int>().ToArray();
 
             Assert.All(values, v => Assert.Equal(v & -v, v));
             Assert.Equal(1, (int)FluxAlgrithm.PM10Flux);
             Assert.Equal(0x04000000, (int)FluxAlgrithm.MarsFluxRoseDataTotal);
-            Assert.Equal(FluxAlgrithm.SR532, FluxAlgrithm.BackscatteringCoeff);
-            Assert.Equal(FluxAlgrithm.Depolar532, FluxAlgrithm.ExtinctionCoeff);
         }
     }
 }
