@@ -404,7 +404,7 @@ namespace FluxUI.Common
 
                     // Reloading the project runs on a worker thread so the dialog handler returns
                     // at once. LoadData is marshalled back to the UI thread.
-                    Thread thead = new Thread(() =>
+                    Thread thread = new Thread(() =>
                     {
                         Project.LoadProject(true);
                         this.Dispatcher.Invoke(new Action(() =>
@@ -412,7 +412,7 @@ namespace FluxUI.Common
                             LoadData();
                         }));
                     });
-                    thead.Start();
+                    thread.Start();
                 }
             }
 
@@ -457,7 +457,7 @@ namespace FluxUI.Common
                     }
                     Project.SavePMTAlgrithmParams();
 
-                    Thread thead = new Thread(() =>
+                    Thread thread = new Thread(() =>
                     {
                         Project.LoadProject(true);
                         this.Dispatcher.Invoke(new Action(() =>
@@ -465,7 +465,7 @@ namespace FluxUI.Common
                             LoadData();
                         }));
                     });
-                    thead.Start();
+                    thread.Start();
                 }
             }
 

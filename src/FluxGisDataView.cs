@@ -284,7 +284,7 @@ namespace FluxUI.Common
                 {
                     // Bin i lies at height (i + 1) * SpaceResolution. For example, with a
                     // resolution of 15, bin 0 is at 15 and bin 9 is at 150.
-                    double heigth = (i + 1) * item.SpaceResolution;
+                    double height = (i + 1) * item.SpaceResolution;
                     // A range of (0, 0) is the "all heights" entry that LoadFluxSettings puts
                     // first, so no height filter applies to it.
                     if (range.Max == 0 && range.Min == 0)
@@ -302,8 +302,8 @@ namespace FluxUI.Common
                     {
                         // Heights grow with i, so once one bin is above Max, every later bin is
                         // too and the loop can stop early.
-                        if (heigth > range.Max) break;
-                        if (heigth >= range.Min
+                        if (height > range.Max) break;
+                        if (height >= range.Min
                              && item.Data[i] != null
                             && !float.IsNaN(item.Data[i].Value)
                             && !float.IsInfinity(item.Data[i].Value))

@@ -308,10 +308,10 @@ namespace FluxUI.Common {
         void _btnSetParam_Click(object sender, RoutedEventArgs e) {
             if (Project == null) { return; }
 
-            var imgPath = Path.Combine(Project.ProjectRoot, Project.ComputeParameterFileName);
+            var cpfName = Path.Combine(Project.ProjectRoot, Project.ComputeParameterFileName);
             // The project's own parameter file is preset only when no custom file has been chosen
             // yet, so an earlier choice is kept.
-            if (File.Exists(imgPath) && string.IsNullOrEmpty(CustomParamFile)) { CustomParamFile = imgPath; }
+            if (File.Exists(cpfName) && string.IsNullOrEmpty(CustomParamFile)) { CustomParamFile = cpfName; }
 
             var cpdlg = new SetComputeParamDlg();
             cpdlg.EnableSyncParams = EnableSyncParams;
@@ -440,9 +440,9 @@ namespace FluxUI.Common {
                             // _windGraphDataSource, which is the last kept bin of this same
                             // profile.
                             if (i == 0 || (ws[i].Range - _windGraphDataSource.Last().Range) >= RangeGap) {
-                                var dt1 = new WindSimpleDataTm() { AcquiredAt = dt, Range = ws[i].Range, WindDirection = ws[i].WindDirection, WindSpeed = ws[i].WindSpeed };
+                                var windSample = new WindSimpleDataTm() { AcquiredAt = dt, Range = ws[i].Range, WindDirection = ws[i].WindDirection, WindSpeed = ws[i].WindSpeed };
                                 wds.Add(ws[i]);
-                                _windGraphDataSource.AddMany(dt1);
+                                _windGraphDataSource.AddMany(windSample);
                             }
                         }
 
@@ -454,9 +454,9 @@ namespace FluxUI.Common {
                     WindProfileData wpd = new WindProfileData() { AcquiredAt = dt };
                     List<WindSimpleData> wds = new List<WindSimpleData>();
                     for (int i = 0; i < ws.Length; i++) {
-                        var dt1 = new WindSimpleDataTm() { AcquiredAt = dt, Range = ws[i].Range, WindDirection = ws[i].WindDirection, WindSpeed = ws[i].WindSpeed };
+                        var windSample = new WindSimpleDataTm() { AcquiredAt = dt, Range = ws[i].Range, WindDirection = ws[i].WindDirection, WindSpeed = ws[i].WindSpeed };
                         wds.Add(ws[i]);
-                        _windGraphDataSource.AddMany(dt1);
+                        _windGraphDataSource.AddMany(windSample);
                     }
 
                     wpd.ProfileData = wds.ToArray();

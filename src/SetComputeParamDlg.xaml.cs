@@ -243,12 +243,12 @@ namespace FluxUI.Common
 
         private void btnEdit_Click(object sender, RoutedEventArgs e)
         {
-            CreateCPFDlg editer = new CreateCPFDlg();
-            editer.FileName = CPFFileName;
-            editer.Owner = this;
-            editer.ShowDialog();
+            CreateCPFDlg editor = new CreateCPFDlg();
+            editor.FileName = CPFFileName;
+            editor.Owner = this;
+            editor.ShowDialog();
             // Assigned even when the editor returns null, so the selected file can be cleared.
-            CPFFileName = editer.FileName;
+            CPFFileName = editor.FileName;
         }
 
         private void enableDefaultParams_Click(object sender, RoutedEventArgs e)

@@ -293,12 +293,12 @@ namespace FluxUI.Common
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return convertDux(value, targetType);
+            return ConvertEitherWay(value, targetType);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return convertDux(value, targetType);
+            return ConvertEitherWay(value, targetType);
         }
 
         /// <summary>
@@ -306,7 +306,7 @@ namespace FluxUI.Common
         /// a double becomes a DateTime and a DateTime becomes a plot value. Any other type gives
         /// null.
         /// </summary>
-        object convertDux(object value, Type targetType)
+        object ConvertEitherWay(object value, Type targetType)
         {
             if (value.GetType() == typeof(double))
             {
