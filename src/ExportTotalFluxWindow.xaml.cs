@@ -135,9 +135,9 @@ namespace FluxUI.Common
                     // Ranges and DataSources are parallel lists, so the index of the range selects
                     // its data series. Both must hold the same ranges in the same order.
                     int index = Ranges.IndexOf((HeightRange)c.Tag);
-                    // A PMFluxType of 1 selects PM10 file names and headers. Any other value is
-                    // treated as PM2.5.
-                    if (PMFluxType == 1)
+                    // A PMFluxType of PM10Flux selects PM10 file names and headers. Any other
+                    // value is treated as PM2.5.
+                    if (PMFluxType == (int)FluxAlgrithm.PM10Flux)
                     {
                         fileName = string.Format("{0}\\TotalPM10Flux({1}m-{2}m).csv", folder, Ranges[index].Min, Ranges[index].Max);
                         _sbLog.AppendLine(string.Format("[{0}] 导出数据文件 TotalPM10Flux({1}m-{2}m).csv", DateTime.Now.ToString(), Ranges[index].Min, Ranges[index].Max));
@@ -156,7 +156,7 @@ namespace FluxUI.Common
                     // must run first.
                     using (System.IO.StreamWriter sw = new System.IO.StreamWriter(fileName, false, Encoding.GetEncoding("GB2312")))
                     {
-                        if (PMFluxType == 1)
+                        if (PMFluxType == (int)FluxAlgrithm.PM10Flux)
                             sw.WriteLine("时间,PM10通量总量");
                         else sw.WriteLine("时间,PM2.5通量总量");
                     }

@@ -496,7 +496,7 @@ namespace FluxUI.Common
         }
         private void _btnExport_Click(object sender, RoutedEventArgs e)
         {
-            if (Project == null || _flxInoutDatas.Count() == 0)
+            if (Project == null || _flxInoutDatas.Count == 0)
                 MessageBox.Show("请先加载数据... ");
             else
             {
@@ -506,7 +506,7 @@ namespace FluxUI.Common
                 if (firstItem != null)
                     dlg.StartDT = firstItem.AcquiredTime;
                 var endItem = _flxInoutDatas.LastOrDefault();
-                if (firstItem != null)
+                if (endItem != null)
                     dlg.EndDT = endItem.AcquiredTime;
                 dlg.PMFluxType = _dataTypeSelector.SelectedDataType;
                 dlg.Ranges = Ranges.ToList();
@@ -549,12 +549,6 @@ namespace FluxUI.Common
         {
             if (EnableRangeLimit)
             {
-                if (RangeLimitation <= 0)
-                    _plotRangeRestriction.Range = new Charts.Range<double>(0, 1);
-                else
-                    _plotRangeRestriction.Range = new Charts.Range<double>(0, RangeLimitation);
-                // Repeats the range assignment above with identical effect. A non-positive limit
-                // falls back to 0..1.
                 if (RangeLimitation <= 0)
                     _plotRangeRestriction.Range = new Charts.Range<double>(0, 1);
                 else

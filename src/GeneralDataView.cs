@@ -320,8 +320,7 @@ namespace FluxUI.Common {
             cpdlg.CPFFileName = CustomParamFile;
             cpdlg.ParticulateMatterMethod = Project.ParticulateMatterMethod;
             cpdlg.ExtinctionCoefficientMethod = Project.ExtinctionCoefficientMethod;
-            var res = cpdlg.ShowDialog();
-            if (res == true) {
+            if (cpdlg.ShowDialog() == true) {
                 UseDefaultAlgrithmParams = cpdlg.UseDefaultParam;
                 Project.UseDefaultAlgrithmParams = cpdlg.UseDefaultParam;
                 Project.ParticulateMatterMethod = cpdlg.ParticulateMatterMethod;

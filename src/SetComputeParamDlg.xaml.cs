@@ -209,7 +209,7 @@ namespace FluxUI.Common
                     // The file is deserialized only to check its format and the result is
                     // discarded. Any exception rejects the file and keeps the previous
                     // CPFFileName.
-                    var param = Serializer.FromXMLFile<AlgrithmParams>(ofd.FileName);
+                    Serializer.FromXMLFile<AlgrithmParams>(ofd.FileName);
                 }
                 catch (Exception)
                 {

@@ -24,7 +24,7 @@ namespace FluxUI.Common
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var result = value as object;
+            object result = value;
             if (value is DateTime?)
             {
                 var time = (DateTime?)value;
@@ -186,7 +186,7 @@ namespace FluxUI.Common
             int pos = ((string)value).IndexOf('º');
             string stringValue = "";
             if (pos != -1)
-                stringValue = ((string)value).Substring(0, ((string)value).IndexOf('º'));
+                stringValue = ((string)value).Substring(0, pos);
             else
                 stringValue = (string)value;
             // Only double and float targets are parsed; any other target type, or text that fails
