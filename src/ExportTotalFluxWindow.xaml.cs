@@ -96,11 +96,11 @@ namespace FluxUI.Common
 
         private void btnRemove_Click(object sender, RoutedEventArgs e)
         {
-            if (lbxRanges.SelectedItem != null)
+            if (lbxTimeFragments.SelectedItem != null)
             {
                 // The list box is bound to TimeFragments, so its SelectedIndex is also the index
                 // in the collection.
-                TimeFragments.RemoveAt(lbxRanges.SelectedIndex);
+                TimeFragments.RemoveAt(lbxTimeFragments.SelectedIndex);
             }
         }
 
